@@ -1197,7 +1197,7 @@ public class Ia : Damageable
             GameObject[] paths = GameObject.FindGameObjectsWithTag("Path");
             GameObject closestPath = null;
 
-            float minSqrDistanceToPaths = normalPathMaxDistance; 				// Ignore path further than normalPathMaxDistance.
+            float minSqrDistanceToPaths = normalPathMaxDistance * normalPathMaxDistance; 				// Ignore path further than normalPathMaxDistance (squared, like sqrDist).
             Vector3 position = transform.position;
 
             foreach (GameObject candidate in paths)

@@ -1,0 +1,4 @@
+public class Controls
+{
+    public ItemName primary = ItemName.Bo;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+// A passage to another level.
+public class LoadingZone : MonoBehaviour
+{
+    public string levelName;
+}
