@@ -21,7 +21,8 @@ public static class Program
         GameObject point = new GameObject("point");
         point.transform.position = new Vector3(10, 0, 6);
         point.transform.parent = path.transform;
-        Utils.Instantiate("Prefabs/Characters/pirate", new Vector3(10, 0, 2), Quaternion.identity);
+        // A scene holds the patrol points that the level editor found for the enemy.
+        Utils.Instantiate("Prefabs/Characters/pirate", new Vector3(10, 0, 2), Quaternion.identity).GetComponent<Ia>().LevelEditorInit();
 
         AddFrame("frame_playerTitle", new Vector3(0, 0, -20), 180);
         AddFrame("camera_title", new Vector3(0, 2, -26), 0);
