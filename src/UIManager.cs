@@ -46,13 +46,18 @@ public class UIManager : MonoBehaviour
         GameManager.SetMenuGameState();
     }
 
-    // From the in-game menu, Back returns to play; the other menus have nothing before them.
+    // From the in-game menu, Back returns to play and from the controls menu to the in-game menu
+    // that holds it; the other menus have nothing before them.
     public void Back()
     {
         if (menuState == MenuState.InGameMenu)
         {
             menuState = MenuState.Closed;
             GameManager.SetPlayGameState();
+        }
+        else if (menuState == MenuState.Controls)
+        {
+            menuState = MenuState.InGameMenu;
         }
     }
 

@@ -21,6 +21,7 @@ static class Game
         MasterManager.SetTimeFreeze(0);
         MasterManager.SetTimeScale(1);
         MasterManager.showHitbox = false;
+        SavedGame.Set(new SavedGame());
         MasterManager master = Program.Boot();
         Engine.Frames(5);
         return master;

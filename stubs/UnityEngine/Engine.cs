@@ -238,8 +238,9 @@ namespace UnityEngine
             if (ReferenceEquals(obj, null) || obj.destroyed) { return; }
             if (obj is GameObject go)
             {
-                foreach (Transform child in go.transform.children.ToArray()) { DestroyNow(child.gameObject); }
+                // As in Unity, the object's own OnDestroy runs while its children still exist.
                 foreach (Component c in go.components.ToArray()) { DestroyComponent(c); }
+                foreach (Transform child in go.transform.children.ToArray()) { DestroyNow(child.gameObject); }
                 if (go.transform.parentTransform != null) { go.transform.parentTransform.children.Remove(go.transform); }
                 go.destroyed = true;
                 objects.Remove(go);

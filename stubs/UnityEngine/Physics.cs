@@ -147,9 +147,15 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
-        public Vector3 velocity;
+        Vector3 velocityValue;
+        bool kinematic;
         public Vector3 angularVelocity;
-        public bool isKinematic;
+
+        // As in Unity, a kinematic body has no velocity: turning kinematic drops it, and a
+        // velocity set meanwhile is not applied.
+        public Vector3 velocity { get { return velocityValue; } set { if (!kinematic) { velocityValue = value; } } }
+
+        public bool isKinematic { get { return kinematic; } set { kinematic = value; if (value) { velocityValue = Vector3.zero; } } }
         public bool useGravity = true;
         public float drag;
         public float angularDrag = 0.05f;
