@@ -8,8 +8,8 @@ using UnityEngine.SceneManagement;
 public static class Program
 {
     /// <summary>
-    /// What a level's scene would hold: the player, one pirate on a two-point patrol path and the
-    /// frames the game moves things to. Put in again each time the game loads a level.
+    /// What a level's scene would hold: the player, one pirate on a two-point patrol path, black
+    /// water, a loading zone to the hub and the frames the game moves things to. Put in again each time the game loads a level.
     /// </summary>
     public static void FillLevel(Scene scene, LoadSceneMode mode)
     {
@@ -23,6 +23,11 @@ public static class Program
         point.transform.parent = path.transform;
         // A scene holds the patrol points that the level editor found for the enemy.
         Utils.Instantiate("Prefabs/Characters/pirate", new Vector3(10, 0, 2), Quaternion.identity).GetComponent<Ia>().LevelEditorInit();
+
+        new GameObject("blackWater").AddComponent<BlackWater>();
+        GameObject zone = new GameObject("loadingZone");
+        zone.tag = "LoadingZone";
+        zone.AddComponent<LoadingZone>().levelName = "hub";
 
         AddFrame("frame_playerTitle", new Vector3(0, 0, -20), 180);
         AddFrame("camera_title", new Vector3(0, 2, -26), 0);

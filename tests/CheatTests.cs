@@ -99,7 +99,7 @@ public class CheatTests
     public void TogglesAndGifts()
     {
         MasterManager master = Game.Boot();
-        BlackWater water = new GameObject("blackWater").AddComponent<BlackWater>();
+        BlackWater water = Object.FindObjectOfType<BlackWater>();
 
         Press(KeyCode.I, KeyCode.I, KeyCode.H, KeyCode.F, KeyCode.M, KeyCode.C, KeyCode.B);
 

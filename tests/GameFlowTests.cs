@@ -299,12 +299,9 @@ public class GameFlowTests
     public void HomeMarksEveryLoadingZoneLevelVisited()
     {
         Game.Boot();
-        foreach (string level in new[] { "hub", "desert" })
-        {
-            GameObject zone = new GameObject("zone");
-            zone.tag = "LoadingZone";
-            zone.AddComponent<LoadingZone>().levelName = level;
-        }
+        GameObject zone = new GameObject("zone");
+        zone.tag = "LoadingZone";
+        zone.AddComponent<LoadingZone>().levelName = "desert";
         Game.Press(KeyCode.Home);
         Assert.Equal("Visited", SavedGame.Get().story["hubVisited"]);
         Assert.Equal("Visited", SavedGame.Get().story["desertVisited"]);

@@ -20,11 +20,7 @@ namespace UnityEngine
 
         public static bool isEditor { get { return false; } }
 
-        public static bool isPlaying { get { return true; } }
-
         public static string loadedLevelName { get { return SceneManager.GetActiveScene().name; } }
-
-        public static void Quit() { }
     }
 
     public static class Debug
@@ -34,8 +30,6 @@ namespace UnityEngine
         public static void Log(object message) { Console.WriteLine(message); }
 
         public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
-
-        public static void LogError(object message) { Console.WriteLine("Error: " + message); }
 
         public static void LogException(Exception exception) { Console.WriteLine("Exception: " + exception); }
 
@@ -80,10 +74,6 @@ namespace UnityEngine
 
         public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
 
-        public static void DeleteKey(string key) { Prefs.Remove(key); }
-
-        public static void DeleteAll() { Prefs.Clear(); }
-
         public static void SetFloat(string key, float value) { Set(key, value); }
 
         public static float GetFloat(string key, float defaultValue = 0f)
@@ -96,13 +86,6 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue = 0)
         {
             return Prefs.TryGetValue(key, out JsonElement v) && v.ValueKind == JsonValueKind.Number && v.TryGetInt32(out int i) ? i : defaultValue;
-        }
-
-        public static void SetString(string key, string value) { Set(key, value); }
-
-        public static string GetString(string key, string defaultValue = "")
-        {
-            return Prefs.TryGetValue(key, out JsonElement v) && v.ValueKind == JsonValueKind.String ? v.GetString() : defaultValue;
         }
 
         public static void Save()

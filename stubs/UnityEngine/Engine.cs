@@ -319,15 +319,9 @@ namespace UnityEngine
         public WaitForSecondsRealtime(float seconds) { this.seconds = seconds; }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone = true;
-        public float progress = 1f;
-        public bool allowSceneActivation = true;
     }
 
     public sealed class Coroutine : YieldInstruction
@@ -402,9 +396,7 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
 
         public static float deltaTime { get { return inFixedStep ? fixedDeltaTime : frameDelta; } }
-        public static float smoothDeltaTime { get { return deltaTime; } }
         public static float time { get { return (float)(inFixedStep ? fixedTimeValue : frameTimeValue); } }
-        public static float fixedTime { get { return (float)fixedTimeValue; } }
         public static float unscaledTime { get { return (float)realtimeValue; } }
         public static float realtimeSinceStartup { get { return (float)realtimeValue; } }
 
@@ -432,16 +424,6 @@ namespace UnityEngine
     public static class Input
     {
         public static bool GetKeyDown(KeyCode key) { return Engine.keysDown.Contains(key); }
-
-        public static bool GetKey(KeyCode key) { return Engine.keysDown.Contains(key); }
-
-        public static bool GetKeyUp(KeyCode key) { return false; }
-
-        public static bool anyKeyDown { get { return Engine.keysDown.Count > 0; } }
-
-        public static float GetAxis(string axisName) { return 0f; }
-
-        public static Vector3 mousePosition { get { return Vector3.zero; } }
     }
 
     public enum KeyCode

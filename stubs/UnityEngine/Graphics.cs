@@ -50,7 +50,6 @@ namespace UnityEngine
 
         public static Vector4 GetGlobalVector(string name) { return globals.TryGetValue(name, out Vector4 v) ? v : Vector4.zero; }
 
-        public static void SetGlobalColor(string name, Color value) { globals[name] = value; }
     }
 
     public class Material : Object
@@ -71,8 +70,6 @@ namespace UnityEngine
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 
-        public bool HasProperty(string name) { return values.ContainsKey(name); }
-
         public void SetFloat(string name, float value) { values[name] = new Vector4(value, 0, 0, 0); }
 
         public float GetFloat(string name) { return values.TryGetValue(name, out Vector4 v) ? v.x : 0f; }
@@ -80,10 +77,6 @@ namespace UnityEngine
         public void SetColor(string name, Color value) { values[name] = value; }
 
         public Color GetColor(string name) { return values.TryGetValue(name, out Vector4 v) ? (Color)v : new Color(0, 0, 0, 0); }
-
-        public void SetVector(string name, Vector4 value) { values[name] = value; }
-
-        public Vector4 GetVector(string name) { return values.TryGetValue(name, out Vector4 v) ? v : Vector4.zero; }
 
         /// <summary>Asset form: named colours and floats.</summary>
         Dictionary<string, Color> colors { set { foreach (KeyValuePair<string, Color> kv in value) { SetColor(kv.Key, kv.Value); } } }
@@ -159,9 +152,7 @@ namespace UnityEngine
         public float startWidth = 1f;
         public float endWidth = 1f;
 
-        public int positionCount { get { return positions.Length; } set { Array.Resize(ref positions, value); } }
-
-        public void SetVertexCount(int count) { positionCount = count; }
+        public void SetVertexCount(int count) { Array.Resize(ref positions, count); }
 
         public void SetColors(Color start, Color end)
         {
@@ -176,8 +167,6 @@ namespace UnityEngine
         }
 
         public void SetPosition(int index, Vector3 position) { positions[index] = position; }
-
-        public Vector3 GetPosition(int index) { return positions[index]; }
     }
 
     public class Light : Behaviour
@@ -224,9 +213,6 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public float fieldOfView = 60f;
-        public float depth;
-
         /// <summary>The enabled camera tagged MainCamera.</summary>
         public static Camera main
         {
@@ -243,14 +229,7 @@ namespace UnityEngine
         public bool enableEmission = true;
         public float emissionRate = 10f;
         public Color startColor = Color.white;
-        public bool isPlaying = true;
         public float time;
-
-        public void Play() { isPlaying = true; }
-
-        public void Stop() { isPlaying = false; }
-
-        public void Simulate(float t) { Simulate(t, true, true); }
 
         public void Simulate(float t, bool withChildren, bool restart)
         {
@@ -287,15 +266,11 @@ namespace UnityEngine
 
         public bool GetBool(string name) { return bools.TryGetValue(name, out bool v) && v; }
 
-        public void SetTrigger(string name) { bools[name] = true; }
-
         public void Play(string stateName) { state = stateName; }
 
         public void Play(string stateName, int layer) { state = stateName; }
 
         public void Play(string stateName, int layer, float normalizedTime) { state = stateName; }
-
-        public void CrossFade(string stateName, float transitionDuration) { state = stateName; }
 
         public void CrossFadeInFixedTime(string stateName, float transitionDuration) { state = stateName; }
 
@@ -331,8 +306,6 @@ namespace UnityEngine
                 return s;
             }
         }
-
-        public bool Play() { return clip != null; }
     }
 
     public class Texture : Object
@@ -405,8 +378,6 @@ namespace UnityEngine
     }
 
     public class GUISkin : Object { }
-
-    public class Sprite : Object { }
 
     public static class Screen
     {

@@ -7,8 +7,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
-
     public struct Bounds
     {
         public Vector3 center;
@@ -35,15 +33,6 @@ namespace UnityEngine
         }
     }
 
-    public struct LayerMask
-    {
-        public int value;
-
-        public static implicit operator int(LayerMask mask) { return mask.value; }
-
-        public static implicit operator LayerMask(int value) { return new LayerMask { value = value }; }
-    }
-
     public struct RaycastHit
     {
         public Vector3 point;
@@ -53,22 +42,18 @@ namespace UnityEngine
 
         public Transform transform { get { return collider == null ? null : collider.transform; } }
 
-        public Rigidbody rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
     }
 
     public struct ContactPoint
     {
         public Vector3 point;
         public Vector3 normal;
-        public Collider thisCollider;
-        public Collider otherCollider;
     }
 
     public class Collision
     {
         public Collider collider;
         public ContactPoint[] contacts = new ContactPoint[0];
-        public Vector3 relativeVelocity;
 
         public GameObject gameObject { get { return collider == null ? null : collider.gameObject; } }
 
@@ -81,8 +66,6 @@ namespace UnityEngine
         public bool isTrigger;
 
         public bool enabled { get { return isEnabled; } set { isEnabled = value; } }
-
-        public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
 
         public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 
@@ -137,50 +120,24 @@ namespace UnityEngine
         public override Bounds bounds { get { return WorldBox(center, new Vector3(radius * 2f, Mathf.Max(height, radius * 2f), radius * 2f)); } }
     }
 
-    public class MeshCollider : Collider
-    {
-        public Vector3 center = Vector3.zero;
-        public Vector3 size = Vector3.one;
-
-        public override Bounds bounds { get { return WorldBox(center, size); } }
-    }
-
     public class Rigidbody : Component
     {
         Vector3 velocityValue;
         bool kinematic;
-        public Vector3 angularVelocity;
 
         // As in Unity, a kinematic body has no velocity: turning kinematic drops it, and a
         // velocity set meanwhile is not applied.
         public Vector3 velocity { get { return velocityValue; } set { if (!kinematic) { velocityValue = value; } } }
 
         public bool isKinematic { get { return kinematic; } set { kinematic = value; if (value) { velocityValue = Vector3.zero; } } }
-        public bool useGravity = true;
         public float drag;
-        public float angularDrag = 0.05f;
         public float mass = 1f;
         public bool freezeRotation;
 
-        public Vector3 position { get { return transform.position; } set { transform.position = value; } }
-
-        public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
-
-        public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
-
-        public void AddForce(Vector3 force, ForceMode mode)
+        public void AddForce(Vector3 force)
         {
-            if (isKinematic) { return; }
-            switch (mode)
-            {
-                case ForceMode.Force: velocity += force / mass * Time.fixedDeltaTime; break;
-                case ForceMode.Acceleration: velocity += force * Time.fixedDeltaTime; break;
-                case ForceMode.Impulse: velocity += force / mass; break;
-                default: velocity += force; break;
-            }
+            velocity += force / mass * Time.fixedDeltaTime;
         }
-
-        public void MovePosition(Vector3 p) { transform.position = p; }
 
         public void MoveRotation(Quaternion q) { transform.rotation = q; }
 
@@ -194,7 +151,6 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public const int DefaultRaycastLayers = ~(1 << 2);
         public static Vector3 gravity = new Vector3(0, -9.81f, 0);
 
         internal static void Step(float dt)
@@ -211,16 +167,6 @@ namespace UnityEngine
             return Engine.LiveObjects().Where(g => g.activeInHierarchy && (layerMask & (1 << g.layer)) != 0)
                 .SelectMany(g => g.components.OfType<Collider>()).Where(c => c.enabled);
         }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction) { return Raycast(origin, direction, out _, Mathf.Infinity, DefaultRaycastLayers); }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) { return Raycast(origin, direction, out _, maxDistance, DefaultRaycastLayers); }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) { return Raycast(origin, direction, out _, maxDistance, layerMask); }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) { return Raycast(origin, direction, out hitInfo, Mathf.Infinity, DefaultRaycastLayers); }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { return Raycast(origin, direction, out hitInfo, maxDistance, DefaultRaycastLayers); }
 
         /// <summary>
         /// The nearest hit on the enabled colliders' bounds within the distance and layer mask. A ray
@@ -274,8 +220,6 @@ namespace UnityEngine
             distance = tMin;
             return true;
         }
-
-        public static Collider[] OverlapSphere(Vector3 position, float radius) { return OverlapSphere(position, radius, DefaultRaycastLayers); }
 
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask)
         {

@@ -19,7 +19,7 @@ namespace UnityEngine
         }
 
         /// <summary>Uniform in [0, 1], both ends included.</summary>
-        public static float value
+        static float value
         {
             get { return rng.Next(0x1000001) / (float)0x1000000; }
         }
@@ -60,40 +60,11 @@ namespace UnityEngine
                 while (true)
                 {
                     Vector2 v = new Vector2(value * 2f - 1f, value * 2f - 1f);
-                    if (v.sqrMagnitude <= 1f)
+                    if (v.x * v.x + v.y * v.y <= 1f)
                     {
                         return v;
                     }
                 }
-            }
-        }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                while (true)
-                {
-                    Vector3 v = insideUnitSphere;
-                    if (v.sqrMagnitude > 1e-4f)
-                    {
-                        return v.normalized;
-                    }
-                }
-            }
-        }
-
-        /// <summary>Uniformly distributed rotation.</summary>
-        public static Quaternion rotation
-        {
-            get
-            {
-                double u1 = rng.NextDouble();
-                double u2 = rng.NextDouble() * 2.0 * System.Math.PI;
-                double u3 = rng.NextDouble() * 2.0 * System.Math.PI;
-                double a = System.Math.Sqrt(1.0 - u1);
-                double b = System.Math.Sqrt(u1);
-                return new Quaternion((float)(a * System.Math.Sin(u2)), (float)(a * System.Math.Cos(u2)), (float)(b * System.Math.Sin(u3)), (float)(b * System.Math.Cos(u3)));
             }
         }
     }

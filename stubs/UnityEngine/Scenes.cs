@@ -15,17 +15,7 @@ namespace UnityEngine.SceneManagement
 
         public string name { get { return SceneManager.NameOf(handle); } }
 
-        public bool isLoaded { get { return IsValid(); } }
-
-        public int buildIndex { get { return 0; } }
-
         public bool IsValid() { return SceneManager.NameOf(handle) != null; }
-
-        public GameObject[] GetRootGameObjects()
-        {
-            int h = handle;
-            return Engine.LiveObjects().Where(g => g.transform.parent == null && g.sceneHandle == h).ToArray();
-        }
     }
 
     public static class SceneManager
@@ -65,8 +55,6 @@ namespace UnityEngine.SceneManagement
             return s == null ? null : s.name;
         }
 
-        public static int sceneCount { get { return scenes.Count; } }
-
         public static Scene GetActiveScene() { return new Scene(activeHandle); }
 
         public static bool SetActiveScene(Scene scene)
@@ -101,12 +89,6 @@ namespace UnityEngine.SceneManagement
             activeHandle = loaded.handle;
             Engine.SendToAll("OnLevelWasLoaded", 0);
             sceneLoaded?.Invoke(new Scene(loaded.handle), mode);
-        }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName)
-        {
-            LoadScene(sceneName);
-            return new AsyncOperation();
         }
     }
 }

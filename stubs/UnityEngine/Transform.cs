@@ -20,8 +20,6 @@ namespace UnityEngine
 
         public Vector3 localScale { get { return localScaleValue; } set { localScaleValue = value; } }
 
-        public Vector3 localEulerAngles { get { return localRotationValue.eulerAngles; } set { localRotationValue = Quaternion.Euler(value); } }
-
         public Vector3 position
         {
             get { return parentTransform == null ? localPositionValue : parentTransform.TransformPoint(localPositionValue); }
@@ -91,10 +89,6 @@ namespace UnityEngine
             return new Vector3(Divide(v.x, s.x), Divide(v.y, s.y), Divide(v.z, s.z));
         }
 
-        public Vector3 TransformDirection(Vector3 direction) { return rotation * direction; }
-
-        public Vector3 InverseTransformDirection(Vector3 direction) { return Quaternion.Inverse(rotation) * direction; }
-
         public Transform Find(string path)
         {
             Transform current = this;
@@ -137,7 +131,5 @@ namespace UnityEngine
             if (relativeTo == Space.Self) { localRotationValue = localRotationValue * Quaternion.Euler(eulers); }
             else { rotation = Quaternion.Euler(eulers) * rotation; }
         }
-
-        public void Translate(Vector3 translation) { position += rotation * translation; }
     }
 }
