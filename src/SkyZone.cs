@@ -21,11 +21,6 @@ public class SkyZone : MonoBehaviour
         zones.Remove(this);
     }
 
-    void OnDestroy()
-    {
-        zones.Remove(this);
-    }
-
     // The sky of the last zone in force, or null when there is none.
     public static SkyData GetMixedSkyPreset()
     {

@@ -206,13 +206,16 @@ public class IaDamageTests
     }
 
     [Fact]
-    public void KnockedOutPositionIsSavedAndReadBackAsleepAfterReload()
+    public void KnockedOutPositionIsSavedFollowedAndReadBackAsleepAfterReload()
     {
         Ia ia = Boot();
         string key = Utils.GetFullName(ia.gameObject);
         ia.transform.position = new Vector3(12.5f, 0, -3.25f);
-        Hit(ia, 1, 1);
+        ia.SetSleepState(Vector3.zero);
         Assert.Equal("12.50000 0.00000 -3.25000", SavedGame.Get().story[key]);
+        Engine.Frames(90);
+        Assert.StartsWith("12.50000 ", SavedGame.Get().story[key]);
+        Assert.True(float.Parse(SavedGame.Get().story[key].Split(' ')[1]) > 0.5f);
 
         SavedGame.Get().story[key] = "3.25000 0.00000 -4.50000";
         StoryManager.Get().LoadLevel(MasterManager.firstLevel, null, true, true, Color.black, 0.1f);
