@@ -319,10 +319,7 @@ namespace UnityEngine
         public WaitForSecondsRealtime(float seconds) { this.seconds = seconds; }
     }
 
-    public class AsyncOperation : YieldInstruction
-    {
-        public bool isDone = true;
-    }
+    public class AsyncOperation : YieldInstruction { }
 
     public sealed class Coroutine : YieldInstruction
     {
@@ -347,7 +344,6 @@ namespace UnityEngine
                 case WaitForSeconds _: return Time.frameTimeValue + 1e-9 >= resumeAt;
                 case WaitForSecondsRealtime _: return Time.realtimeValue + 1e-9 >= resumeAt;
                 case Coroutine other: return other.done;
-                case AsyncOperation op: return op.isDone;
                 default: return true;
             }
         }
