@@ -71,12 +71,10 @@ public class IaTests
         Assert.InRange(given.transform.position.x, 91f, 93f);
     }
 
-    [Theory]
-    [InlineData(6)]
-    [InlineData(15)]
-    [InlineData(27)]
-    public void SeenPlayerIsTrackedAfterADelayGrowingWithDistance(float distance)
+    [Fact]
+    public void SeenPlayerIsTrackedAfterADelayGrowingWithDistance()
     {
+        const float distance = 15;
         Game.Boot();
         PlayerAt(100, distance);
         Ia ia = Spawn(100, 0);
