@@ -33,6 +33,7 @@ namespace UnityEngine
             pendingDestroys.Clear();
             keysDown = new HashSet<KeyCode>();
             keysPressed = new HashSet<KeyCode>();
+            Object.ResetInstanceIds();
             Time.Reset();
             Random.Reset();
             SceneManager.Reset();

@@ -19,6 +19,8 @@ namespace UnityEngine
 
         public int GetInstanceID() { return instanceId; }
 
+        internal static void ResetInstanceIds() { nextInstanceId = 0; }
+
         public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
         static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
@@ -125,8 +127,6 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) { return components.FirstOrDefault(c => type.IsInstanceOfType(c)); }
 
-        public T[] GetComponents<T>() { return components.OfType<T>().ToArray(); }
-
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
             return GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
@@ -148,18 +148,6 @@ namespace UnityEngine
                 CollectInChildren(child.gameObject, includeInactive, found);
             }
         }
-
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; t != null; t = t.parentTransform)
-            {
-                T c = t.gameObject.GetComponent<T>();
-                if (c != null) { return c; }
-            }
-            return default(T);
-        }
-
-        public void SendMessage(string methodName) { Engine.SendMessage(this, methodName, null, false); }
 
         public void SendMessage(string methodName, object value) { Engine.SendMessage(this, methodName, value, true); }
 
@@ -201,17 +189,9 @@ namespace UnityEngine
 
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
 
-        public Component GetComponent(Type type) { return owner.GetComponent(type); }
-
-        public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
-
         public T GetComponentInChildren<T>(bool includeInactive = false) { return owner.GetComponentInChildren<T>(includeInactive); }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return owner.GetComponentsInChildren<T>(includeInactive); }
-
-        public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
-
-        public void SendMessage(string methodName) { owner.SendMessage(methodName); }
 
         public void SendMessage(string methodName, object value) { owner.SendMessage(methodName, value); }
     }
