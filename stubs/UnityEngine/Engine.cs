@@ -106,8 +106,7 @@ namespace UnityEngine
             if (m == null) { return; }
             try
             {
-                object result = m.Invoke(target, args);
-                if (result is IEnumerator routine && target is MonoBehaviour mb) { StartCoroutine(mb, routine); }
+                m.Invoke(target, args);
             }
             catch (TargetInvocationException e)
             {

@@ -77,11 +77,6 @@ namespace UnityEngine
         public void SetColor(string name, Color value) { values[name] = value; }
 
         public Color GetColor(string name) { return values.TryGetValue(name, out Vector4 v) ? (Color)v : new Color(0, 0, 0, 0); }
-
-        /// <summary>Asset form: named colours and floats.</summary>
-        Dictionary<string, Color> colors { set { foreach (KeyValuePair<string, Color> kv in value) { SetColor(kv.Key, kv.Value); } } }
-
-        Dictionary<string, float> floats { set { foreach (KeyValuePair<string, float> kv in value) { SetFloat(kv.Key, kv.Value); } } }
     }
 
     public class Renderer : Component

@@ -175,12 +175,6 @@ namespace UnityEngine
                 }
                 return list;
             }
-            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Dictionary<,>))
-            {
-                IDictionary dict = (IDictionary)Activator.CreateInstance(t);
-                foreach (JsonProperty p in v.EnumerateObject()) { dict[p.Name] = Convert(p.Value, t.GetGenericArguments()[1], ctx, null); }
-                return dict;
-            }
             if (typeof(Object).IsAssignableFrom(t) && v.ValueKind == JsonValueKind.String)
             {
                 string path = v.GetString();
@@ -197,10 +191,7 @@ namespace UnityEngine
                 }
                 return Adapt(Resources.Load(path), t);
             }
-            object instance = Activator.CreateInstance(v.TryGetProperty("type", out JsonElement typeName) ? FindType(typeName.GetString()) : t, true);
-            if (instance is Object o) { o.name = t.Name; }
-            SetMembers(instance, v, ctx);
-            return instance;
+            throw new InvalidDataException("Cannot read a " + t.Name + " from " + v);
         }
 
         internal static object Adapt(Object o, Type t)
