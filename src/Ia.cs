@@ -2222,7 +2222,7 @@ public class Ia : Damageable
 
         // Rewrites the saved position about once per 60 frames, at a phase set by the instance ID,
         // so the save follows a body still sliding after the hit.
-        if (Time.frameCount % 60 == GetInstanceID() % 60)
+        if (Time.frameCount % 60 == Mathf.Abs(GetInstanceID() % 60))
         {
             Dictionary<string, string> monsters = SavedGame.Get().story;
             monsters[Utils.GetFullName(gameObject)] = "" + transform.position.x.ToString("f5")
@@ -2392,9 +2392,9 @@ public class Ia : Damageable
         // keepCalm variable for path IA (always lazy)
         if (keepCalm)
         {
-            // While keepCalm is set, Normal is re-entered every step, and the visibility counters
-            // are reset so tracking never builds up.
-            SetNormalState();
+            // While keepCalm is set, any other state falls back to Normal (a patrol in Normal keeps
+            // its path), and the visibility counters are reset so tracking never builds up.
+            if (state != State.Normal) { SetNormalState(); }
             seen = false;
             lastSeen = false;
             timeSeen = 0f;

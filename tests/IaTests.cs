@@ -40,6 +40,12 @@ public class IaTests
         Engine.Frames(200);
         Assert.Equal(1, ia.index);
         Assert.InRange(ia.transform.position.z, 2f, 4f);
+
+        ia.keepCalm = true;
+        float z = ia.transform.position.z;
+        Engine.Frames(100);
+        Assert.True(Lc(ia).GetBool("IsWalking"));
+        Assert.InRange(ia.transform.position.z, z + 0.5f, 6f);
     }
 
     [Fact]
