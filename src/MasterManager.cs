@@ -569,10 +569,15 @@ public class MasterManager : MonoBehaviour
 
             byte[] bytes = mainCameraControl.screenShot.EncodeToPNG();
 
-            File.WriteAllBytes(savePath, bytes);
-            Debug.Log(string.Format("Took screenshot to: {0}", savePath));
-
-            SetTimeScale(1f);
+            try
+            {
+                File.WriteAllBytes(savePath, bytes);
+                Debug.Log(string.Format("Took screenshot to: {0}", savePath));
+            }
+            finally
+            {
+                SetTimeScale(1f);
+            }
         }
 
         

@@ -39,4 +39,10 @@ public class SingleCloudControl : MonoBehaviour
         mesh.colors = colors;
         mesh.vertices = vertices;
     }
+
+    // The mesh read in Start is this cloud's own copy.
+    void OnDestroy()
+    {
+        Destroy(mesh);
+    }
 }
