@@ -824,7 +824,7 @@ public class Ia : Damageable
                 "Prefabs/Effects/Particles/Explosion/robotExplosion",
                 transform.position,
                 Quaternion.identity
-            ) as GameObject;
+            );
 
             explosion.GetComponent<TrackTransform>().target = transform;
             // Robots explode and are gone after 2 s. Only other types keep a body that stays
@@ -897,7 +897,7 @@ public class Ia : Damageable
                 "Prefabs/Effects/Particles/Explosion/robotExplosion",
                 transform.position,
                 Quaternion.identity
-            ) as GameObject;
+            );
 
             explosion.GetComponent<TrackTransform>().target = transform;
             Destroy(gameObject, 2f);
@@ -1421,21 +1421,19 @@ public class Ia : Damageable
     // Check car FOV
     private bool IsInFieldOfView(Vector3 pos)
     {
-        Vector3 pos2 = pos - head.position;
+        Vector3 toTarget = pos - head.position;
 
         // headForwardCorrectionFactor flips head.forward for rigs whose head bone faces backwards.
-        Vector3 ref_ = pos2 + headForwardCorrectionFactor * head.forward * 3;
-        ref_.Normalize();
-        // Adding 3 × forward to the target direction biases ref_ toward the front. The up and
-        // right components of ref_ must stay under 0.86, so the cone narrows with distance. A
+        Vector3 biasedDirection = toTarget + headForwardCorrectionFactor * head.forward * 3;
+        biasedDirection.Normalize();
+        // Adding 3 × forward to the target direction biases it toward the front. The up and
+        // right components of biasedDirection must stay under 0.86, so the cone narrows with distance. A
         // target 3 m to the side and 3 m ahead gives a right component of about 0.71 and passes.
         // The same offset at 10 m to the side gives about 0.95 and fails. The last term rejects
         // anything behind the head plane.
-        bool fov = Mathf.Abs(Vector3.Dot(ref_, head.up)) < horizontalFov
-            && Mathf.Abs(Vector3.Dot(ref_, head.right)) < verticalFov
-            && Vector3.Dot(pos2, headForwardCorrectionFactor * head.forward) > 0;
-
-        return fov;
+        return Mathf.Abs(Vector3.Dot(biasedDirection, head.up)) < verticalFov
+            && Mathf.Abs(Vector3.Dot(biasedDirection, head.right)) < horizontalFov
+            && Vector3.Dot(toTarget, headForwardCorrectionFactor * head.forward) > 0;
     }
 
 
@@ -1632,9 +1630,9 @@ public class Ia : Damageable
 
         if (direction.magnitude > 0.01f)
         {
-            Quaternion rot1 = Quaternion.LookRotation(direction);
+            Quaternion targetRotation = Quaternion.LookRotation(direction);
             // Covers half the remaining angle per call.
-            rigidbody.MoveRotation(Quaternion.Slerp(transform.rotation, rot1, 0.5f));
+            rigidbody.MoveRotation(Quaternion.Slerp(transform.rotation, targetRotation, 0.5f));
         }
     }
 
@@ -1655,8 +1653,7 @@ public class Ia : Damageable
     {
         Vector3 dir = this.transform.position - point;
         // Horizontal radius, plus a 2 m vertical tolerance so slopes and steps still count.
-        bool isNear_ = new Vector3(dir.x, 0, dir.z).magnitude < radius && Mathf.Abs(dir.y) < 2f;
-        return isNear_;
+        return new Vector3(dir.x, 0, dir.z).magnitude < radius && Mathf.Abs(dir.y) < 2f;
     }
 
     private bool IsNearXZ(Vector3 point)
@@ -1681,8 +1678,8 @@ public class Ia : Damageable
         if (moveDirection.magnitude > 0)
         {
             // now we need to rotate
-            Quaternion rot1 = Quaternion.LookRotation(moveDirection);
-            transform.rotation = Quaternion.Slerp(transform.rotation, rot1, 5 * Time.deltaTime);
+            Quaternion targetRotation = Quaternion.LookRotation(moveDirection);
+            transform.rotation = Quaternion.Slerp(transform.rotation, targetRotation, 5 * Time.deltaTime);
         }
 
         // Counts as moving when displacement since the last Move call exceeds 10 % of the expected
@@ -1724,11 +1721,11 @@ public class Ia : Damageable
 
 
             Vector3 diff = MasterManager.playerControl.transform.position - this.transform.position;
-            Vector3 diff2 = diff - diff.y*Vector3.up;
+            Vector3 horizontalDiff = diff - diff.y*Vector3.up;
             if (
                 diff.y < capsuleCollider.height + 0.1f 
                 && diff.y > 0 
-                && diff2.magnitude < capsuleCollider.radius + MasterManager.playerControl.GetCharacterController().radius) {
+                && horizontalDiff.magnitude < capsuleCollider.radius + MasterManager.playerControl.GetCharacterController().radius) {
                 return true;
             }
         }
@@ -1808,10 +1805,9 @@ public class Ia : Damageable
         // Shows the sightLine line to player/destination
         if (seen && timeSeen < computedSeenDelay)
         {
-            Color color = Color.red;
             // The sight line shades from green to red as timeSeen approaches computedSeenDelay,
             // and it is hidden once tracking would start.
-            color = Color.Lerp(Color.green, Color.red, timeSeen / computedSeenDelay);
+            Color color = Color.Lerp(Color.green, Color.red, timeSeen / computedSeenDelay);
             Vector3 origin = GetComponent<Collider>().bounds.center + new Vector3(0, GetComponent<Collider>().bounds.extents.y - 0.1f, 0);
             Vector3 destination = player.transform.position + MasterManager.playerCharacterController.height * 0.75f * Vector3.up;
 
@@ -1843,17 +1839,17 @@ public class Ia : Damageable
         else
         {
             // Check IA saurrouding !
-            GameObject saurroundingIa;
-            State saurroundingIaState;
+            GameObject surroundingIa;
+            State surroundingIaState;
             // Runs only on physics steps whose frame count modulo 60 equals randomFrameOffset, so
             // each Ia scans its surroundings about once per 60 frames, at its own phase.
             if (Time.frameCount % 60 == randomFrameOffset
-                && CheckSurroundings(out saurroundingIa, out saurroundingIaState))
+                && CheckSurroundings(out surroundingIa, out surroundingIaState))
             {
                 // Brother KO ! Watch him
-                if (IsKO(saurroundingIaState))
+                if (IsKO(surroundingIaState))
                 {
-                    SetWonderState(saurroundingIa.transform.position);
+                    SetWonderState(surroundingIa.transform.position);
                 }
                 // Refree IA is tracking somebody, do the same
                 else
@@ -2509,11 +2505,11 @@ public class Ia : Damageable
                 col = new Color(1, 0.5f, 0, 1f);
             }
 
-            Color c3 = mainMaterial.GetColor("_EmissiveColor");
+            Color emissiveColor = mainMaterial.GetColor("_EmissiveColor");
             // Moves 5 % toward the state colour per step. At 50 steps per second about 92 % of the
             // change is done after one second (0.95^50 ≈ 0.08).
-            c3 = Color.Lerp(c3, col, 0.05f);
-            mainMaterial.SetColor("_EmissiveColor", c3);
+            emissiveColor = Color.Lerp(emissiveColor, col, 0.05f);
+            mainMaterial.SetColor("_EmissiveColor", emissiveColor);
 
         }
 
