@@ -33,8 +33,8 @@ public class CloudControl : MonoBehaviour
         }
 
         // The int overload excludes the max, so this picks clouds2, clouds3 or clouds4.
-        string clip = "Materials/clouds" + Random.Range(2, 5);
-        GetComponentInChildren<MeshRenderer>().sharedMaterial = (Material)Resources.Load(clip);
+        string materialPath = "Materials/clouds" + Random.Range(2, 5);
+        GetComponentInChildren<MeshRenderer>().sharedMaterial = (Material)Resources.Load(materialPath);
     }
 
     // Update is called once per frame

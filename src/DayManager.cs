@@ -163,9 +163,7 @@ public class DayManager : MonoBehaviour
 
     Color GetFinalFogColor(SkyData s)
     {
-        Color ambiant;
-
-        ambiant = Color.Lerp(s.fogDay, s.fogNight, blend);
+        Color ambiant = Color.Lerp(s.fogDay, s.fogNight, blend);
 
         // Dawn and dusk windows never overlap, so at most one of these two lerps changes the
         // colour.

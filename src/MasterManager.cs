@@ -179,8 +179,8 @@ public class MasterManager : MonoBehaviour
         SceneManager.SetActiveScene(masterScene);
         SceneManager.MoveGameObjectToScene(gameObject, masterScene);
 
-        GameObject mrir = Utils.Instantiate("Prefabs/Utils/Managers/Rewired Input Manager");
-        mrir.transform.parent = this.transform;
+        GameObject rewiredInputManager = Utils.Instantiate("Prefabs/Utils/Managers/Rewired Input Manager");
+        rewiredInputManager.transform.parent = this.transform;
 
         // The Rewired player can only be fetched after the Rewired Input Manager prefab exists.
         input = ReInput.players.GetPlayer(0);
@@ -357,7 +357,7 @@ public class MasterManager : MonoBehaviour
             {
                 managerObject = Instantiate(Resources.Load("Prefabs/Utils/Managers/masterManager")) as GameObject;
             }
-            masterManager = (MasterManager) managerObject.GetComponent<MasterManager>();
+            masterManager = managerObject.GetComponent<MasterManager>();
         }
         return masterManager;
     }
@@ -486,9 +486,6 @@ public class MasterManager : MonoBehaviour
         {
             highestDeltaTime = lastDeltaTime;
         }
-        string fps      = string.Empty + lastDeltaTime.ToString("f3") + " (" + (int)(1 / lastDeltaTime) + " fps) - ";
-        fps             += highestDeltaTime.ToString("f3") + " (" + (int)(1 / highestDeltaTime) + " fps)";
-
         UIManager.Get().SetAlwaysInfo((int)(1 / lastDeltaTime) + " fps\n" + globalLocalization.GetLine("gameUnderDev"));
 
 

@@ -26,7 +26,7 @@ public class RippleControl : MonoBehaviour
         mesh = transform.Find("waterRipples").gameObject;
 
         // Creates a per-instance material copy, which OnDestroy frees.
-        mesh.GetComponent<Renderer>().material.color = new Vector4(1, 1, 1, 1);
+        mesh.GetComponent<Renderer>().material.color = Color.white;
     }
 
     // Update is called once per frame

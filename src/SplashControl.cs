@@ -16,9 +16,9 @@ public class SplashControl : MonoBehaviour
     {
         // Ballistic launch at 4 with g = 9.81 gives a peak of about 0.815 and a flight of about
         // 0.815 s. The object lives 1 s beyond that.
-        float df = 4;
-        maxHeight = df * df / (2 * 9.81f);
-        delay = 2 * df / 9.81f;
+        float launchSpeed = 4;
+        maxHeight = launchSpeed * launchSpeed / (2 * 9.81f);
+        delay = 2 * launchSpeed / 9.81f;
         Destroy(gameObject, delay + 1.0f);
         speed = Random.Range(0f, 1f);
         rotationSpeed = Random.Range(0f, 10f);
@@ -29,7 +29,7 @@ public class SplashControl : MonoBehaviour
         transform.localScale = Vector3.zero;
 
         mesh = transform.Find("waterSplash").gameObject;
-        mesh.GetComponent<Renderer>().material.color = new Vector4(1, 1, 1, 1);
+        mesh.GetComponent<Renderer>().material.color = Color.white;
         timeStart = Time.time;
     }
 
