@@ -471,20 +471,20 @@ public class Ia : Damageable
             // Life and star points in top of the head
             for (int i = 0; i < d; i++)
             {
-                GameObject s = Utils.Instantiate(
+                GameObject star = Utils.Instantiate(
                         Resources.Load("Prefabs/Effects/Particles/starParticle"),
                         transform.position + 2f * Vector3.up,
                         Quaternion.identity
                     ) as GameObject;
                 
-                ParticleSystem s_ps = s.GetComponent<ParticleSystem>();
+                ParticleSystem starParticles = star.GetComponent<ParticleSystem>();
                 // Each star is coloured by the life value it stands for. Example with lifeMax 5,
                 // life 2 after the hit and d = 3: stars for 2, 3 and 4. 2/5 = 0.4 lies in the
                 // lower half, giving red→yellow at 0.8. 3 gives yellow→green at (0.6 - 0.5) × 2 =
                 // 0.2, and 4 gives 0.6. A fractional d such as 1.5 still draws 2 stars, and d = 0
                 // draws none.
-                float s_life = life + i;
-                s_ps.startColor = s_life > lifeMax / 2 ? Color.Lerp(Color.yellow, Color.green, (s_life / lifeMax - 0.5f) * 2f) : Color.Lerp(Color.red, Color.yellow, s_life / lifeMax * 2f);
+                float starLife = life + i;
+                starParticles.startColor = starLife > lifeMax / 2 ? Color.Lerp(Color.yellow, Color.green, (starLife / lifeMax - 0.5f) * 2f) : Color.Lerp(Color.red, Color.yellow, starLife / lifeMax * 2f);
                 
             }
 
