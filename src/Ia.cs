@@ -1427,10 +1427,10 @@ public class Ia : Damageable
         Vector3 biasedDirection = toTarget + headForwardCorrectionFactor * head.forward * 3;
         biasedDirection.Normalize();
         // Adding 3 × forward to the target direction biases it toward the front. The up and
-        // right components of biasedDirection must stay under 0.86, so the cone narrows with distance. A
-        // target 3 m to the side and 3 m ahead gives a right component of about 0.71 and passes.
-        // The same offset at 10 m to the side gives about 0.95 and fails. The last term rejects
-        // anything behind the head plane.
+        // right components of biasedDirection must stay under 0.86, so the cone narrows with
+        // distance. A target 3 m to the side and 3 m ahead gives a right component of about 0.71
+        // and passes. The same offset at 10 m to the side gives about 0.95 and fails. The last
+        // term rejects anything behind the head plane.
         return Mathf.Abs(Vector3.Dot(biasedDirection, head.up)) < verticalFov
             && Mathf.Abs(Vector3.Dot(biasedDirection, head.right)) < horizontalFov
             && Vector3.Dot(toTarget, headForwardCorrectionFactor * head.forward) > 0;
